@@ -56,10 +56,10 @@ namespace BepInEx.Configuration
         public abstract object BoxedValue { get; set; }
     }
 
-    public class ConfigEntry<T>(ConfigFile file, ConfigDefinition definition, T defaultValue, string description)
+    public class ConfigEntry<T>(ConfigFile file, ConfigDefinition definition, T defaultValue, T value, string description)
         : ConfigEntryBase(definition, defaultValue, description)
     {
-        private T value = defaultValue;
+        private T value = value;
 
         public T Value
         {
@@ -93,17 +93,17 @@ namespace BepInEx.Configuration
             foreach (var line in File.ReadAllLines(path).Select(l => l.Trim()))
             {
                 if (line.StartsWith('[') && line.EndsWith(']')) section = line[1..^1];
-                else if (!line.StartsWith('#') && line.Contains('='))
-                    inFile[new ConfigDefinition(section, line[..line.IndexOf('=')].Trim())] = line[(line.IndexOf('=') + 1)..].Trim();
+                else if (!line.StartsWith('#') && line.Split('=', 2) is [var key, var value])
+                    inFile[new ConfigDefinition(section, key.Trim())] = value.Trim();
             }
         }
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
             var definition = new ConfigDefinition(section, key);
-            var entry = new ConfigEntry<T>(this, definition, defaultValue, description);
-            if (inFile.TryGetValue(definition, out var text))
-                entry.BoxedValue = typeof(T).IsEnum ? Enum.Parse(typeof(T), text) : Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture);
+            T value = !inFile.TryGetValue(definition, out var text) ? defaultValue
+                : (T)(typeof(T).IsEnum ? Enum.Parse(typeof(T), text) : Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture));
+            var entry = new ConfigEntry<T>(this, definition, defaultValue, value, description);
             entries[definition] = entry;
             return entry;
         }
