@@ -25,7 +25,7 @@ internal static class MassPatch
     /// Each flag records that the mod has written a group of values. Restoring runs once after a
     /// setting goes off, and a group never touched is left entirely to the game.
     /// </summary>
-    private static bool touchedKill, touchedRubber, touchedSpeed, touchedMax, touchedStart, touchedEase, touchedMults;
+    private static bool touchedKill, touchedRubber, touchedSpeed, touchedMax, touchedStart, touchedEase, touchedMults, touchedMultiplier;
 
     /// <summary>
     /// Snapshot of the mass's own values, taken before this patch writes to that instance. The
@@ -40,7 +40,7 @@ internal static class MassPatch
             rubberbandMult = m.rubberbandMult, startHeight = m.playerStartHeight, easeHeight = m.playerEaseHeight,
             volume = m.globalVolume, closeShake = m.closeScreenShake, roarShake = m.roarShake,
         };
-        touchedKill = touchedRubber = touchedSpeed = touchedMax = touchedStart = touchedEase = touchedMults = false;
+        touchedKill = touchedRubber = touchedSpeed = touchedMax = touchedStart = touchedEase = touchedMults = touchedMultiplier = false;
     }
 
     /// <summary>
@@ -88,10 +88,12 @@ internal static class MassPatch
             __instance.roarShake = Def.roarShake;
         });
 
-        // At exactly 1 the call is skipped, so the game's own multiplier stays as it is. A
-        // negative value from the config file is clamped to 0.
+        // At exactly 1 the call is skipped, so the game's own multiplier stays as it is; once
+        // after the mod has set another value, it is set back to 1. A negative value from the
+        // config file is clamped to 0.
         float multiplier = Plugin.Frozen.Value ? 0f : Plugin.SpeedMult.Value;
-        if (multiplier != 1f) __instance.SetUpdateSpeedMultiplier(Mathf.Max(0f, multiplier));
+        Toggle(ref touchedMultiplier, multiplier != 1f,
+            () => __instance.SetUpdateSpeedMultiplier(Mathf.Max(0f, multiplier)), () => __instance.SetUpdateSpeedMultiplier(1f));
     }
 
     /// <summary>
@@ -137,6 +139,7 @@ internal static class MassPatch
         Toggle(ref touchedMax, false, null, () => m.maxSpeed = Def.maxSpeed);
         Toggle(ref touchedStart, false, null, () => m.playerStartHeight = Def.startHeight);
         Toggle(ref touchedEase, false, null, () => m.playerEaseHeight = Def.easeHeight);
+        Toggle(ref touchedMultiplier, false, null, () => m.SetUpdateSpeedMultiplier(1f));
         Toggle(ref touchedMults, false, null, () =>
         {
             m.speedIncreaseRate = Def.speedIncreaseRate;

@@ -157,8 +157,10 @@ internal class MassWindow : MonoBehaviour
 
     private static void Override(Knob k, string label, float min, float max)
     {
+        // Read before the toggle, so a click shows the slider from the next GUI event on.
+        bool on = k.On.Value;
         Bool(k.On, "Custom " + label.ToLowerInvariant());
-        if (k.On.Value) Float(k.Value, label, min, max);
+        if (on) Float(k.Value, label, min, max);
     }
 
     /// <summary>

@@ -98,11 +98,12 @@ public class JobTests
         Plugin.MaxSpeed.On.Value = Plugin.StartDistance.On.Value = true;
         Plugin.MaxSpeed.Value.Value = Plugin.StartDistance.Value.Value = 40;
         Plugin.VolumeMult.Value = 2;
+        Plugin.Frozen.Value = true;
         Engine.Frame();
         Plugin.Enabled.Value = false;
         Engine.Frame();
         Assert.True(Field<bool>(mass, "canKill"));
-        Assert.Equal((2f, 16f, 1f), (mass.maxSpeed, mass.playerStartHeight, mass.globalVolume));
+        Assert.Equal((2f, 16f, 1f, 1f), (mass.maxSpeed, mass.playerStartHeight, mass.globalVolume, Field<float>(mass, "updateSpeedMultiplier")));
 
         Plugin.Enabled.Value = true;
         mass = Run();
@@ -127,8 +128,10 @@ public class JobTests
         Plugin.SpeedMult.Value = -2;
         Engine.Frame();
         Assert.Equal(0f, Field<float>(mass, "updateSpeedMultiplier"));
-        mass.SetUpdateSpeedMultiplier(0.7f);
         Plugin.SpeedMult.Value = 1;
+        Engine.Frame();
+        Assert.Equal(1f, Field<float>(mass, "updateSpeedMultiplier"));
+        mass.SetUpdateSpeedMultiplier(0.7f);
         Engine.Frame();
         Assert.Equal(0.7f, Field<float>(mass, "updateSpeedMultiplier"));
 
