@@ -1,7 +1,5 @@
-using System;
 using System.Reflection;
 using BepInEx.Configuration;
-using HarmonyLib;
 using UnityEngine;
 using UnityEngine.UI;
 
