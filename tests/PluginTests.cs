@@ -7,13 +7,13 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>The jobs through the plug-in as the loader starts it, one engine frame at a time.</summary>
-public class JobTests
+/// <summary>The plug-in as the loader starts it, one engine frame at a time.</summary>
+public class PluginTests
 {
     private const string CfgPath = "BepInEx/config/q.whiteknuckle.masscontrolls.cfg";
     private static readonly string loadLog, fileAtLoad;
 
-    static JobTests()
+    static PluginTests()
     {
         Directory.SetCurrentDirectory(Directory.CreateTempSubdirectory().FullName);
         var loader = new GameObject("BepInEx_Manager");
@@ -23,7 +23,7 @@ public class JobTests
     }
 
     /// <summary>Each test starts with the window closed, every setting at its default and an empty scene.</summary>
-    public JobTests()
+    public PluginTests()
     {
         Engine.Frame();
         if (GUILayout.Lines.Count > 0) Frame(KeyCode.Escape);
